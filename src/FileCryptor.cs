@@ -44,8 +44,8 @@ namespace 加密大宝包.BLL
         {
             string tempFilepath = filepath;
             string filePathNoExtension = tempFilepath.Substring(0, tempFilepath.LastIndexOf("."));//文件的路径不包含后缀名
-            string path = tempFilepath.Substring(0, tempFilepath.LastIndexOf("\\"));//文件所在目录
-            string filename = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf("\\") + 1);//文件的名字
+            string path = tempFilepath.Substring(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar));//文件所在目录
+            string filename = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar) + 1);//文件的名字
             string filenamenew = filename;//加密之后的名字，暂时不变，如果开启加密名字，会改变
             string extension = tempFilepath.Remove(0, tempFilepath.LastIndexOf(".") + 1);//文件的后缀名
 
@@ -63,7 +63,7 @@ namespace 加密大宝包.BLL
                 }
 
                 //创建加密后的文件
-                fout = new FileStream(path + "\\" + filenamenew + ".enc", FileMode.Create);
+                fout = new FileStream(path + Path.DirectorySeparatorChar + filenamenew + ".enc", FileMode.Create);
             }
             catch
             {
@@ -255,9 +255,9 @@ namespace 加密大宝包.BLL
             BufferedStream bos = null;
 
             string tempFilepath = filepath;
-            string path = tempFilepath.Substring(0, tempFilepath.LastIndexOf("\\"));//文件所在目录
+            string path = tempFilepath.Substring(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar));//文件所在目录
             string filePathNoExtension = tempFilepath.Substring(0, tempFilepath.LastIndexOf("."));//文件的路径不包含后缀名
-            string filename1 = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf("\\") + 1);//原始文件的名字
+            string filename1 = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar) + 1);//原始文件的名字
 
             string extension = "." + chars[1].Replace("fileType:", "");//原始文件的类型
 
@@ -272,10 +272,10 @@ namespace 加密大宝包.BLL
                     filename = filename1;
                 }
                 //创建解密后的文件，只允许写在加密文件所在的目录中
-                string outPath = Path.GetFullPath(path + "\\" + filename + extension);
+                string outPath = Path.GetFullPath(path + Path.DirectorySeparatorChar + filename + extension);
                 string outDir = Path.GetDirectoryName(outPath);
-                string baseDir = Path.GetFullPath(path + "\\");
-                if (outDir == null || !string.Equals(outDir.TrimEnd('\\'), baseDir.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+                string baseDir = Path.GetFullPath(path + Path.DirectorySeparatorChar);
+                if (outDir == null || !string.Equals(outDir.TrimEnd(Path.DirectorySeparatorChar), baseDir.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                 {
                     throw new IOException();
                 }

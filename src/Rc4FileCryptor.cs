@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 using System.IO;
+using Mono.Security.Cryptography;
 
 namespace 加密大宝包.BLL
 {
