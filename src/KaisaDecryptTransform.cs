@@ -49,6 +49,10 @@ namespace 加密大宝包.BLL
                     j--;
                 }
             }
+            else
+            {
+                isPadding = false;
+            }
             return isPadding;
         }
 
