@@ -55,6 +55,14 @@ static char *sub_path(const char *base, const char *sub)
     return path;
 }
 
+/* 句柄下子键的路径；句柄没有打开时为 NULL */
+static char *key_path(uintptr_t h, const char *sub)
+{
+    char base[32];
+    const char *key = handle_path(h, base, sizeof base);
+    return key != NULL ? sub_path(key, sub) : NULL;
+}
+
 static int is_dir(const char *path)
 {
     struct stat st;
@@ -113,8 +121,7 @@ static int has_subkey(const char *path)
 int RegCreateKeyEx(int hKey, const char *lpSubKey, int Reserved, const char *lpClass, int dwOptions,
     int samDesired, void *lpSecurityAttributes, uintptr_t *phkResult, int *lpdwDisposition)
 {
-    char base[32];
-    char *path = sub_path(handle_path((uint32_t)hKey, base, sizeof base), lpSubKey);
+    char *path = key_path((uint32_t)hKey, lpSubKey);
     *lpdwDisposition = is_dir(path) ? 2 : 1;
     for (char *p = strchr(path, '/'); ; p = strchr(p + 1, '/'))
     {
@@ -139,8 +146,7 @@ int RegCreateKeyEx(int hKey, const char *lpSubKey, int Reserved, const char *lpC
 
 int RegOpenKeyEx(int hKey, const char *lpSubKey, int dwOptions, int samDesired, uintptr_t *phkResult)
 {
-    char base[32];
-    char *path = sub_path(handle_path((uint32_t)hKey, base, sizeof base), lpSubKey);
+    char *path = key_path((uint32_t)hKey, lpSubKey);
     if (!is_dir(path))
     {
         free(path);
@@ -153,14 +159,12 @@ int RegOpenKeyEx(int hKey, const char *lpSubKey, int dwOptions, int samDesired, 
 int RegSetValueEx(uintptr_t hKey, const char *lpValueName, int Reserved, int dwType,
     const unsigned char *lpData, int cbData)
 {
-    char base[32];
-    const char *key = handle_path(hKey, base, sizeof base);
-    if (key == NULL)
+    /* 默认值没有名字，像 .reg 文件那样记作 "@" */
+    char *path = key_path(hKey, lpValueName && *lpValueName ? lpValueName : "@");
+    if (path == NULL)
     {
         return ERROR_INVALID_HANDLE;
     }
-    /* 默认值没有名字，像 .reg 文件那样记作 "@" */
-    char *path = sub_path(key, lpValueName && *lpValueName ? lpValueName : "@");
     FILE *file = fopen(path, "wb");
     free(path);
     if (file == NULL)
@@ -174,13 +178,11 @@ int RegSetValueEx(uintptr_t hKey, const char *lpValueName, int Reserved, int dwT
 
 int RegDeleteKey(uintptr_t hKey, const char *lpSubKey)
 {
-    char base[32];
-    const char *key = handle_path(hKey, base, sizeof base);
-    if (key == NULL)
+    char *path = key_path(hKey, lpSubKey);
+    if (path == NULL)
     {
         return ERROR_INVALID_HANDLE;
     }
-    char *path = sub_path(key, lpSubKey);
     int result = ERROR_SUCCESS;
     if (!is_dir(path))
     {
@@ -200,13 +202,11 @@ int RegDeleteKey(uintptr_t hKey, const char *lpSubKey)
 
 int RegDeleteTree(uintptr_t hKey, const char *lpSubkey)
 {
-    char base[32];
-    const char *key = handle_path(hKey, base, sizeof base);
-    if (key == NULL)
+    char *path = key_path(hKey, lpSubkey);
+    if (path == NULL)
     {
         return ERROR_INVALID_HANDLE;
     }
-    char *path = sub_path(key, lpSubkey);
     int result = is_dir(path) ? ERROR_SUCCESS : ERROR_FILE_NOT_FOUND;
     if (result == ERROR_SUCCESS)
     {
