@@ -12,7 +12,8 @@ namespace Security.Tests
         [Fact]
         public void CreateSetOpenDeleteKey()
         {
-            string parent = @"Software\SecurityTests" + Guid.NewGuid().ToString("N");
+            string name = "SecurityTests" + Guid.NewGuid().ToString("N");
+            string parent = @"Software\" + name;
             string sub = parent + @"\Settings";
             UIntPtr hive = (UIntPtr)0x80000001u;
             UIntPtr key;
@@ -23,7 +24,7 @@ namespace Security.Tests
             Assert.Equal(1, disposition);
             Byte[] data = Encoding.Unicode.GetBytes("value\0");
             Assert.Equal(0, RegKey.RegSetValueEx(key, "Name", 0, RegKey.RegValueType.REG_SZ, data, data.Length));
-            string valueFile = Path.Combine("registry", "2147483649", "Software", parent.Substring(9), "Settings", "Name");
+            string valueFile = Path.Combine("registry", "2147483649", "Software", name, "Settings", "Name");
             Assert.Equal(data, File.ReadAllBytes(valueFile));
             Assert.Equal(0, RegKey.RegCloseKey(key));
 
