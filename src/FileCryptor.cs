@@ -43,11 +43,11 @@ namespace 加密大宝包.BLL
         public void Encrypt(string filepath)
         {
             string tempFilepath = filepath;
-            string filePathNoExtension = tempFilepath.Substring(0, tempFilepath.LastIndexOf("."));//文件的路径不包含后缀名
+            string filePathNoExtension = tempFilepath.Substring(0, tempFilepath.Length - Path.GetExtension(tempFilepath).Length);//文件的路径不包含后缀名
             string path = tempFilepath.Substring(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar));//文件所在目录
             string filename = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar) + 1);//文件的名字
             string filenamenew = filename;//加密之后的名字，暂时不变，如果开启加密名字，会改变
-            string extension = tempFilepath.Remove(0, tempFilepath.LastIndexOf(".") + 1);//文件的后缀名
+            string extension = Path.GetExtension(tempFilepath).TrimStart('.');//文件的后缀名，没有时为空
 
             FileStream fin = null;
             FileStream fout = null;
@@ -62,7 +62,11 @@ namespace 加密大宝包.BLL
                     filenamenew = Guid.NewGuid().ToString().Substring(0, 6);
                 }
 
-                //创建加密后的文件
+                //创建加密后的文件，源文件本身就是.enc文件时不覆盖它
+                if ((path + Path.DirectorySeparatorChar + filenamenew + ".enc").Equals(tempFilepath))
+                {
+                    throw new IOException();
+                }
                 fout = new FileStream(path + Path.DirectorySeparatorChar + filenamenew + ".enc", FileMode.Create);
             }
             catch
@@ -71,6 +75,11 @@ namespace 加密大宝包.BLL
                 this.OnLogEvent(e);
                 InfoArgs e1 = new InfoArgs(filepath);
                 this.OnInfoEvent(e1);
+                if (fin != null)
+                {
+                    fin.Dispose();
+                }
+
                 return;
             }
 
@@ -90,6 +99,18 @@ namespace 加密大宝包.BLL
             else
             {
                 fileHeader = GetFileHeader(pwd, extension, "yzhyzhhaha");
+            }
+
+            if (fileHeader == null)//文件头放不下时不加密这个文件
+            {
+                bis.Close();
+                bos.Close();
+                File.Delete(path + Path.DirectorySeparatorChar + filenamenew + ".enc");
+                InfoArgs e = new InfoArgs(filepath + "文件名太长，文件没有加密。");
+                this.OnLogEvent(e);
+                InfoArgs e1 = new InfoArgs(filepath);
+                this.OnInfoEvent(e1);
+                return;
             }
             
             bos.Write(fileHeader, 0, fileHeader.Length);
@@ -154,6 +175,10 @@ namespace 加密大宝包.BLL
             string str = "{start userpwd:" + Md5.MyMD5String(new Rc6StringCryptor(pwd).Encrypt(pwd)).Substring(0, 6)
                 + ",fileType:" + filetype + ",filename:" + filename + " end}";
             Byte[] buffer = Encoding.UTF8.GetBytes(str);
+            if (buffer.Length > 256)//超过256字节的文件头放不下，返回null
+            {
+                return null;
+            }
             buffer = padding(256, buffer.Length, buffer);
 
             return buffer;
@@ -256,12 +281,12 @@ namespace 加密大宝包.BLL
 
             string tempFilepath = filepath;
             string path = tempFilepath.Substring(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar));//文件所在目录
-            string filePathNoExtension = tempFilepath.Substring(0, tempFilepath.LastIndexOf("."));//文件的路径不包含后缀名
+            string filePathNoExtension = tempFilepath.Substring(0, tempFilepath.Length - Path.GetExtension(tempFilepath).Length);//文件的路径不包含后缀名
             string filename1 = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar) + 1);//原始文件的名字
 
-            string extension = "." + chars[1].Replace("fileType:", "");//原始文件的类型
+            string extension = (chars[1].Equals("fileType:") ? "" : ".") + chars[1].Replace("fileType:", "");//原始文件的类型，没有后缀名时为空
 
-            string filename = chars[2].Replace("filename:", "");//原始文件名字
+            string filename = String.Join(",", chars, 2, chars.Length - 2).Replace("filename:", "");//原始文件名字，名字中可以有逗号
 
             try
             {
@@ -271,11 +296,11 @@ namespace 加密大宝包.BLL
                 {
                     filename = filename1;
                 }
-                //创建解密后的文件，只允许写在加密文件所在的目录中
+                //创建解密后的文件，只允许写在加密文件所在的目录中，不覆盖加密文件本身
                 string outPath = Path.GetFullPath(path + Path.DirectorySeparatorChar + filename + extension);
                 string outDir = Path.GetDirectoryName(outPath);
                 string baseDir = Path.GetFullPath(path + Path.DirectorySeparatorChar);
-                if (outDir == null || !string.Equals(outDir.TrimEnd(Path.DirectorySeparatorChar), baseDir.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
+                if (outDir == null || !string.Equals(outDir.TrimEnd(Path.DirectorySeparatorChar), baseDir.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase) || outPath.Equals(Path.GetFullPath(tempFilepath)))
                 {
                     throw new IOException();
                 }
@@ -314,6 +339,7 @@ namespace 加密大宝包.BLL
 
             while ((count = bis.Read(buffer, 0, bufferSize)) > 0)
             {
+                decryptmd.Padding = bis.Position < bis.Length ? PaddingMode.None : PaddingMode.PKCS7;//只有最后一块在加密时被padding
                 if (count < bufferSize)
                 {
                     MemoryStream msea = new MemoryStream();

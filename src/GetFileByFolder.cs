@@ -40,6 +40,7 @@ namespace 加密大宝包.BLL
 
         public ArrayList GetAllFileName(String rootPath)
         {
+            dirs.Clear();
             dirs.Add(rootPath);
             GetDirs(rootPath);
             Object[] arr = dirs.ToArray();

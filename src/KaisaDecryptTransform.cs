@@ -59,13 +59,12 @@ namespace 加密大宝包.BLL
         public Int32 TransformBlock(Byte[] inputBuffer, Int32 inputOffset,
             Int32 inputCount, Byte[] outputBuffer, Int32 outputOffset)
         {
-            Int32 count = inputOffset + inputCount;
+            Int32 count = inputCount;
             Byte[] orgCopy = new Byte[inputCount];
             Array.Copy(inputBuffer, inputOffset, orgCopy, 0, inputCount);
-            while (inputOffset < count)
+            for (Int32 i = 0; i < count; i++)
             {
-                orgCopy[inputOffset] = this.DecryptTransform(inputBuffer[inputOffset]);
-                ++inputOffset;
+                orgCopy[i] = this.DecryptTransform(orgCopy[i]);
             }
 
             int padCount = (int)orgCopy[orgCopy.Length - 1];
@@ -81,7 +80,12 @@ namespace 加密大宝包.BLL
 
         public Byte[] TransformFinalBlock(Byte[] inputBuffer, Int32 inputOffset, Int32 inputCount)
         {
-            return new Byte[0];
+            if (inputCount == 0)
+                return new Byte[0];
+
+            Byte[] output = new Byte[inputCount];
+            Array.Resize(ref output, this.TransformBlock(inputBuffer, inputOffset, inputCount, output, 0));
+            return output;
         }
 
         public void Dispose()

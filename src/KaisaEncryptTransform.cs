@@ -43,18 +43,18 @@ namespace 加密大宝包.BLL
                 ++inputOffset;
                 ++outputOffset;
             }
-            return count;
+            return inputCount;
         }
 
         private Byte[] padding(int inputBlockSize, int inputCount, Byte[] inputBuffer)
         {
-            Byte[] temp = new Byte[inputBlockSize];
-            int paddingSize = inputBlockSize - inputCount;
+            Byte[] temp = new Byte[inputCount + (inputBlockSize - inputCount % inputBlockSize) % inputBlockSize];
+            int paddingSize = temp.Length - inputCount;
             for (int i = 0; i < inputCount; i++)
             {
                 temp[i] = inputBuffer[i];
             }
-            for (int i = inputCount; i < inputBlockSize; i++)
+            for (int i = inputCount; i < temp.Length; i++)
             {
                 temp[i] = (byte)(paddingSize);
             }
@@ -66,8 +66,10 @@ namespace 加密大宝包.BLL
             if (inputCount == 0)
                 return new Byte[0];
 
-            byte[] finalCopy = this.padding(InputBlockSize, inputCount, inputBuffer);
-            for (Int32 i = 0; i < InputBlockSize; i++)
+            Byte[] inputCopy = new Byte[inputCount];
+            Array.Copy(inputBuffer, inputOffset, inputCopy, 0, inputCount);
+            byte[] finalCopy = this.padding(InputBlockSize, inputCount, inputCopy);
+            for (Int32 i = 0; i < finalCopy.Length; i++)
             {
                 finalCopy[i] = this.EncryptTransform(finalCopy[i]);
             }

@@ -17,6 +17,7 @@ namespace 加密大宝包.BLL
         {
             RC6Transform transform = new RC6Transform(rgbKey);
             transform.Type = "dec";
+            transform.Padding = Padding;
             return transform;
         }
 

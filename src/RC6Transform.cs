@@ -23,6 +23,8 @@ namespace 加密大宝包.BLL
 
         public string Type;
 
+        public PaddingMode Padding;//解密时为None表示数据没有被padding
+
         /// <summary>
         /// 构造器
         /// </summary>
@@ -84,20 +86,20 @@ namespace 加密大宝包.BLL
                 inputCopy = new byte[count];
                 Array.Copy(inputBuffer, inputOffset, inputCopy, 0, count);
                 inputCopy = EncryptBuffer(inputCopy);
-                Array.Copy(inputCopy, 0, outputBuffer, 0, count);
+                Array.Copy(inputCopy, 0, outputBuffer, outputOffset, count);
                 return count;
 
             }
             else
             {
-                int end = inputOffset + inputCount;
+                int end = inputCount;
                 int paddingStart;
                 byte[] orgCopy = new byte[inputCount];
                 Array.Copy(inputBuffer, inputOffset, orgCopy, 0, inputCount);
 
                 orgCopy = DecryptBuffer(orgCopy);
 
-                paddingStart = IsPadding(orgCopy);
+                paddingStart = Padding == PaddingMode.None ? 0 : IsPadding(orgCopy);
 
                 end = end - paddingStart;
 
@@ -110,11 +112,11 @@ namespace 加密大宝包.BLL
         /// 判断解密后数据是否被padding.
         /// </summary>
         /// <param name="orgCopy">解密数据</param>
-        /// <returns>如果被padding则返回Padding部分的长度，否则返回0</returns>
+        /// <returns>如果被padding则返回Padding部分的长度，否则返回0；加密时的padding短于一个块儿</returns>
         private int IsPadding(byte[] orgCopy)
         {
             int count = orgCopy[orgCopy.Length - 1];
-            if (count <= orgCopy.Length)
+            if (count < b && count <= orgCopy.Length)
             {
                 int i = orgCopy.Length - 1;
                 for (int j = 0; j < count; j++)
@@ -138,7 +140,15 @@ namespace 加密大宝包.BLL
         public byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount)
         {
             if (inputCount == 0) { return new byte[0]; }
-            byte[] inputCopy = padding(inputBuffer, InputBlockSize, inputCount);
+            if (Type != "enc")//解密时解密最后的数据并去掉padding
+            {
+                byte[] output = new byte[inputCount];
+                Array.Resize(ref output, TransformBlock(inputBuffer, inputOffset, inputCount, output, 0));
+                return output;
+            }
+            byte[] inputCopy = new byte[inputCount];
+            Array.Copy(inputBuffer, inputOffset, inputCopy, 0, inputCount);
+            inputCopy = padding(inputCopy, InputBlockSize, inputCount);
             inputCopy = EncryptBuffer(inputCopy);
             return inputCopy;
         }
@@ -152,7 +162,7 @@ namespace 加密大宝包.BLL
         /// <returns>返回Padding后的byte数组;</returns>
         private byte[] padding(byte[] inputBuffer, int BlockSize, int inputCount)
         {
-            int paddingSize = BlockSize - inputCount;
+            int paddingSize = (BlockSize - inputCount % BlockSize) % BlockSize;
             byte[] res = new byte[inputCount + paddingSize];
             for (int i = 0; i < inputCount; i++)
             {
@@ -222,7 +232,7 @@ namespace 加密大宝包.BLL
             uint[] L = new uint[b];
             L[b - 1] = 0;
             for (i = 14; i >= 0; i--)
-                L[i / 4] = (L[i / 4] << 8) + K[i];//将byte[]里相邻4组byte组合成一个uint
+                L[i / 4] = (L[i / 4] << 8) + (i < K.Length ? K[i] : '\0');//将byte[]里相邻4组byte组合成一个uint，密钥不足的部分按0
             S[0] = P32;
             for (i = 1; i <= R24 - 1; i++)
                 S[i] = S[i - 1] + Q32;//根据预定义的常数生成完整的S[]

@@ -52,17 +52,17 @@ namespace 加密大宝包.BLL
         {
             REG_BINARY = 3,
             REG_DWORD = 4,
-            REG_DWORD_BIG_ENDIAN = 6,
-            REG_DWORD_LITTLE_ENDIAN = 5,
+            REG_DWORD_BIG_ENDIAN = 5,
+            REG_DWORD_LITTLE_ENDIAN = 4,
             REG_EXPAND_SZ = 2,
-            REG_FULL_RESOURCE_DESCRIPTOR = 10,
-            REG_LINK = 7,
-            REG_MULTI_SZ = 8,
+            REG_FULL_RESOURCE_DESCRIPTOR = 9,
+            REG_LINK = 6,
+            REG_MULTI_SZ = 7,
             REG_NONE = 0,
-            REG_QWORD = 12,
-            REG_QWORD_LITTLE_ENDIAN = 13,
-            REG_RESOURCE_LIST = 9,
-            REG_RESOURCE_REQUIREMENTS_LIST = 11,
+            REG_QWORD = 11,
+            REG_QWORD_LITTLE_ENDIAN = 11,
+            REG_RESOURCE_LIST = 8,
+            REG_RESOURCE_REQUIREMENTS_LIST = 10,
             REG_SZ = 1
         }
     }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using Xunit;
 using 加密大宝包.BLL;
@@ -61,13 +62,16 @@ namespace Security.Tests
             Assert.Equal(new[] { source, enc }, infos);
         }
 
-        [Fact]
-        public void Rc4_RoundTripOfFileLargerThanOneChunk()
+        [Theory]
+        [InlineData("rc4")]
+        [InlineData("rc6")]
+        public void RoundTripOfFileLargerThanOneChunk(string algorithm)
         {
             Byte[] data = new Byte[600000];
             new Random(7).NextBytes(data);
+            data[511999] = 1;
             string source = Write("big.bin", data);
-            FileCryptor cryptor = Get(false, "rc4", "secret");
+            FileCryptor cryptor = Get(false, algorithm, "secret");
 
             cryptor.Encrypt(source);
             string enc = Path.Combine(dir, "big.enc");
@@ -94,6 +98,21 @@ namespace Security.Tests
             Assert.NotEqual("report", Path.GetFileNameWithoutExtension(enc));
 
             cryptor.Decrypt(enc);
+            Assert.Equal(data, File.ReadAllBytes(source));
+        }
+
+        [Fact]
+        public void FileWithoutExtension_RoundTrip()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "my.dir"));
+            Byte[] data = Encoding.UTF8.GetBytes("no extension");
+            string source = Write(Path.Combine("my.dir", "README"), data);
+            FileCryptor cryptor = Get(false, "rc6", "secret");
+
+            cryptor.Encrypt(source);
+            File.Delete(source);
+            cryptor.Decrypt(source + ".enc");
+
             Assert.Equal(data, File.ReadAllBytes(source));
         }
 
@@ -128,6 +147,16 @@ namespace Security.Tests
             Assert.Contains("打开文件失败", logs.Single());
             Assert.Equal(missing, infos.Single());
             Assert.Single(Directory.GetFiles(dir));
+
+            Byte[] encrypted = File.ReadAllBytes(enc);
+            Get(false, "rc6", "right").Encrypt(enc);
+            FileCryptor named = Get(false, "rc6", "right");
+            named.EncryptName = true;
+            named.Encrypt(Write(new string('文', 70) + ".txt", encrypted));
+            Assert.Contains("打开文件失败", logs[1]);
+            Assert.Contains("文件名太长", logs[2]);
+            Assert.Equal(encrypted, File.ReadAllBytes(enc));
+            Assert.Equal(2, Directory.GetFiles(dir).Length);
         }
 
         [Fact]
@@ -150,16 +179,36 @@ namespace Security.Tests
             Assert.Equal(new[] { top, deep }.OrderBy(f => f), files.Cast<string>().OrderBy(f => f));
         }
 
-        [Fact]
-        public void Rc6StringCryptor_RoundTrip()
+        [Theory]
+        [InlineData("secret", "你好，加密大宝包 hello")]
+        [InlineData("一二三四五六七八九十", "你好")]
+        [InlineData("secret", "abcdefghijklmnop                                ")]
+        public void Rc6StringCryptor_RoundTrip(string pwd, string text)
         {
-            Rc6StringCryptor cryptor = new Rc6StringCryptor("secret");
-            string text = "你好，加密大宝包 hello";
+            Rc6StringCryptor cryptor = new Rc6StringCryptor(pwd);
 
             string encrypted = cryptor.Encrypt(text);
 
             Assert.NotEqual(text, encrypted);
             Assert.Equal(text, cryptor.Decrypt(encrypted));
+        }
+
+        [Fact]
+        public void Rc6Cryptor_DecryptsWritesInPiecesAndWholeFinalBlock()
+        {
+            SymmetricAlgorithm rc6 = Rc6Cryptor.Create();
+            rc6.Key = Encoding.UTF8.GetBytes("secret");
+            Byte[] data = Encoding.UTF8.GetBytes("a message longer than two blocks of sixteen");
+
+            Byte[] encrypted = rc6.CreateEncryptor().TransformFinalBlock(data, 0, data.Length);
+            MemoryStream ms = new MemoryStream();
+            CryptoStream cs = new CryptoStream(ms, rc6.CreateDecryptor(), CryptoStreamMode.Write);
+            cs.Write(encrypted, 0, 5);
+            cs.Write(encrypted, 5, encrypted.Length - 5);
+            cs.FlushFinalBlock();
+
+            Assert.Equal(data, ms.ToArray());
+            Assert.Equal(data, rc6.CreateDecryptor().TransformFinalBlock(encrypted, 0, encrypted.Length));
         }
     }
 }
