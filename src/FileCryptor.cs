@@ -42,7 +42,7 @@ namespace 加密大宝包.BLL
         /// <param name="filepath">加密文件的路径</param>
         public void Encrypt(string filepath)
         {
-            string tempFilepath = filepath;
+            string tempFilepath = Path.GetFullPath(filepath);
             string filePathNoExtension = tempFilepath.Substring(0, tempFilepath.Length - Path.GetExtension(tempFilepath).Length);//文件的路径不包含后缀名
             string path = tempFilepath.Substring(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar));//文件所在目录
             string filename = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar) + 1);//文件的名字
@@ -279,7 +279,7 @@ namespace 加密大宝包.BLL
             //写操作
             BufferedStream bos = null;
 
-            string tempFilepath = filepath;
+            string tempFilepath = Path.GetFullPath(filepath);
             string path = tempFilepath.Substring(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar));//文件所在目录
             string filePathNoExtension = tempFilepath.Substring(0, tempFilepath.Length - Path.GetExtension(tempFilepath).Length);//文件的路径不包含后缀名
             string filename1 = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar) + 1);//原始文件的名字

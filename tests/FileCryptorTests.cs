@@ -117,6 +117,28 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void FileInCurrentFolder_RoundTrip()
+        {
+            string name = "relative" + Guid.NewGuid().ToString("N");
+            Byte[] data = Encoding.UTF8.GetBytes("relative path");
+            File.WriteAllBytes(name + ".txt", data);
+            FileCryptor cryptor = Get(false, "rc6", "secret");
+            try
+            {
+                cryptor.Encrypt(name + ".txt");
+                File.Delete(name + ".txt");
+                cryptor.Decrypt(name + ".enc");
+
+                Assert.Equal(data, File.ReadAllBytes(name + ".txt"));
+            }
+            finally
+            {
+                File.Delete(name + ".txt");
+                File.Delete(name + ".enc");
+            }
+        }
+
+        [Fact]
         public void AfterDelete_RemovesSource()
         {
             string source = Write("gone.txt", Encoding.UTF8.GetBytes("delete me"));
