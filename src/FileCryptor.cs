@@ -300,7 +300,7 @@ namespace 加密大宝包.BLL
                 string outPath = Path.GetFullPath(path + Path.DirectorySeparatorChar + filename + extension);
                 string outDir = Path.GetDirectoryName(outPath);
                 string baseDir = Path.GetFullPath(path + Path.DirectorySeparatorChar);
-                if (outDir == null || !string.Equals(outDir.TrimEnd(Path.DirectorySeparatorChar), baseDir.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase) || outPath.Equals(Path.GetFullPath(tempFilepath)))
+                if (outDir == null || !string.Equals(outDir.TrimEnd(Path.DirectorySeparatorChar), baseDir.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase) || outPath.Equals(tempFilepath))
                 {
                     throw new IOException();
                 }
