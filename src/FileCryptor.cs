@@ -123,27 +123,27 @@ namespace 加密大宝包.BLL
 
                 if (count < bufferSize)
                 {
-                    MemoryStream msea = new MemoryStream();
-                    CryptoStream csea = new CryptoStream(msea, encryptor.CreateEncryptor(), CryptoStreamMode.Write);
+                    MemoryStream memoryStream = new MemoryStream();
+                    CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor.CreateEncryptor(), CryptoStreamMode.Write);
                     Byte[] smallbuffer = new Byte[count];
                     Array.Copy(buffer, smallbuffer, count);
-                    csea.Write(smallbuffer, 0x00, smallbuffer.Length);
-                    csea.FlushFinalBlock();
-                    Byte[] bufflessFactor = msea.ToArray();
-                    bos.Write(bufflessFactor, 0, bufflessFactor.Length);
-                    csea.Close();
-                    msea.Close();
+                    cryptoStream.Write(smallbuffer, 0x00, smallbuffer.Length);
+                    cryptoStream.FlushFinalBlock();
+                    Byte[] encryptedBytes = memoryStream.ToArray();
+                    bos.Write(encryptedBytes, 0, encryptedBytes.Length);
+                    cryptoStream.Close();
+                    memoryStream.Close();
                 }
                 else
                 {
-                    MemoryStream mseaFactor = new MemoryStream();
-                    CryptoStream cseaFactor = new CryptoStream(mseaFactor, encryptor.CreateEncryptor(), CryptoStreamMode.Write);
-                    cseaFactor.Write(buffer, 0x00, buffer.Length);
-                    cseaFactor.FlushFinalBlock();
-                    Byte[] bufflessFactor = mseaFactor.ToArray();
-                    cseaFactor.Close();
-                    mseaFactor.Close();
-                    bos.Write(bufflessFactor, 0, bufflessFactor.Length);
+                    MemoryStream memoryStream = new MemoryStream();
+                    CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor.CreateEncryptor(), CryptoStreamMode.Write);
+                    cryptoStream.Write(buffer, 0x00, buffer.Length);
+                    cryptoStream.FlushFinalBlock();
+                    Byte[] encryptedBytes = memoryStream.ToArray();
+                    cryptoStream.Close();
+                    memoryStream.Close();
+                    bos.Write(encryptedBytes, 0, encryptedBytes.Length);
                 }
 
                 bos.Flush();
@@ -257,8 +257,8 @@ namespace 加密大宝包.BLL
                 return;
             }
 
-                String[] chars = txtResult.Split(new Char[] { ',' });
-                string strPwd = chars[0].Replace("userpwd:", "");
+                String[] headerFields = txtResult.Split(new Char[] { ',' });
+                string strPwd = headerFields[0].Replace("userpwd:", "");
 
                 if (!IsPwdCorrect(pwd, strPwd))
                 {
@@ -282,11 +282,11 @@ namespace 加密大宝包.BLL
             string tempFilepath = Path.GetFullPath(filepath);
             string path = tempFilepath.Substring(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar));//文件所在目录
             string filePathNoExtension = tempFilepath.Substring(0, tempFilepath.Length - Path.GetExtension(tempFilepath).Length);//文件的路径不包含后缀名
-            string filename1 = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar) + 1);//原始文件的名字
+            string encFilename = filePathNoExtension.Remove(0, tempFilepath.LastIndexOf(Path.DirectorySeparatorChar) + 1);//加密后文件的名字
 
-            string extension = (chars[1].Equals("fileType:") ? "" : ".") + chars[1].Replace("fileType:", "");//原始文件的类型，没有后缀名时为空
+            string extension = (headerFields[1].Equals("fileType:") ? "" : ".") + headerFields[1].Replace("fileType:", "");//原始文件的类型，没有后缀名时为空
 
-            string filename = String.Join(",", chars, 2, chars.Length - 2).Replace("filename:", "");//原始文件名字，名字中可以有逗号
+            string filename = String.Join(",", headerFields, 2, headerFields.Length - 2).Replace("filename:", "");//原始文件名字，名字中可以有逗号
 
             try
             {
@@ -294,7 +294,7 @@ namespace 加密大宝包.BLL
 
                 if (filename.Equals("yzhyzhhaha"))
                 {
-                    filename = filename1;
+                    filename = encFilename;
                 }
                 //创建解密后的文件，只允许写在加密文件所在的目录中，不覆盖加密文件本身
                 string outPath = Path.GetFullPath(path + Path.DirectorySeparatorChar + filename + extension);
@@ -335,35 +335,35 @@ namespace 加密大宝包.BLL
             Byte[] buffer = new Byte[bufferSize];
             Int32 count;
 
-            SymmetricAlgorithm decryptmd = GetDeCryptor();
+            SymmetricAlgorithm decryptor = GetDeCryptor();
 
             while ((count = bis.Read(buffer, 0, bufferSize)) > 0)
             {
-                decryptmd.Padding = bis.Position < bis.Length ? PaddingMode.None : PaddingMode.PKCS7;//只有最后一块在加密时被padding
+                decryptor.Padding = bis.Position < bis.Length ? PaddingMode.None : PaddingMode.PKCS7;//只有最后一块在加密时被padding
                 if (count < bufferSize)
                 {
-                    MemoryStream msea = new MemoryStream();
-                    CryptoStream csea = new CryptoStream(msea, decryptmd.CreateDecryptor(), CryptoStreamMode.Write);
+                    MemoryStream memoryStream = new MemoryStream();
+                    CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor.CreateDecryptor(), CryptoStreamMode.Write);
                     Byte[] smallbuffer = new Byte[count];
                     Array.Copy(buffer, smallbuffer, count);
-                    csea.Write(smallbuffer, 0x00, smallbuffer.Length);
-                    csea.FlushFinalBlock();
-                    Byte[] bufflessFactor = msea.ToArray();
-                    bos.Write(bufflessFactor, 0, bufflessFactor.Length);
-                    csea.Close();
-                    msea.Close();
+                    cryptoStream.Write(smallbuffer, 0x00, smallbuffer.Length);
+                    cryptoStream.FlushFinalBlock();
+                    Byte[] decryptedBytes = memoryStream.ToArray();
+                    bos.Write(decryptedBytes, 0, decryptedBytes.Length);
+                    cryptoStream.Close();
+                    memoryStream.Close();
                 }
                 else
                 {
-                    MemoryStream mseaFactor = new MemoryStream();
-                    CryptoStream cseaFactor = new CryptoStream(mseaFactor, decryptmd.CreateDecryptor(), CryptoStreamMode.Write);
-                    cseaFactor.Write(buffer, 0, buffer.Length);
-                    cseaFactor.FlushFinalBlock();
-                    cseaFactor.Close();
-                    Byte[] bufflessFactor = mseaFactor.ToArray();
-                    cseaFactor.Close();
-                    mseaFactor.Close();
-                    bos.Write(bufflessFactor, 0, bufflessFactor.Length);
+                    MemoryStream memoryStream = new MemoryStream();
+                    CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor.CreateDecryptor(), CryptoStreamMode.Write);
+                    cryptoStream.Write(buffer, 0, buffer.Length);
+                    cryptoStream.FlushFinalBlock();
+                    cryptoStream.Close();
+                    Byte[] decryptedBytes = memoryStream.ToArray();
+                    cryptoStream.Close();
+                    memoryStream.Close();
+                    bos.Write(decryptedBytes, 0, decryptedBytes.Length);
                 }
 
                 bos.Flush();
