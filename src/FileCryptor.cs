@@ -127,7 +127,7 @@ namespace 加密大宝包.BLL
                     CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor.CreateEncryptor(), CryptoStreamMode.Write);
                     Byte[] smallbuffer = new Byte[count];
                     Array.Copy(buffer, smallbuffer, count);
-                    cryptoStream.Write(smallbuffer, 0x00, smallbuffer.Length);
+                    cryptoStream.Write(smallbuffer, 0, smallbuffer.Length);
                     cryptoStream.FlushFinalBlock();
                     Byte[] encryptedBytes = memoryStream.ToArray();
                     bos.Write(encryptedBytes, 0, encryptedBytes.Length);
@@ -138,7 +138,7 @@ namespace 加密大宝包.BLL
                 {
                     MemoryStream memoryStream = new MemoryStream();
                     CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor.CreateEncryptor(), CryptoStreamMode.Write);
-                    cryptoStream.Write(buffer, 0x00, buffer.Length);
+                    cryptoStream.Write(buffer, 0, buffer.Length);
                     cryptoStream.FlushFinalBlock();
                     Byte[] encryptedBytes = memoryStream.ToArray();
                     cryptoStream.Close();
@@ -241,8 +241,7 @@ namespace 加密大宝包.BLL
             {
 
                 txtInput = new FileStream(filepath, FileMode.Open);
-                result = new Byte[256];
-                txtInput.Read(result, 0x00, 0x100);
+                txtInput.Read(result, 0, result.Length);
                 txtResult = Encoding.UTF8.GetString(result);
                 txtInput.Close();
                 txtResult = txtResult.Substring(0, txtResult.IndexOf("end}") + 4);
@@ -346,7 +345,7 @@ namespace 加密大宝包.BLL
                     CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor.CreateDecryptor(), CryptoStreamMode.Write);
                     Byte[] smallbuffer = new Byte[count];
                     Array.Copy(buffer, smallbuffer, count);
-                    cryptoStream.Write(smallbuffer, 0x00, smallbuffer.Length);
+                    cryptoStream.Write(smallbuffer, 0, smallbuffer.Length);
                     cryptoStream.FlushFinalBlock();
                     Byte[] decryptedBytes = memoryStream.ToArray();
                     bos.Write(decryptedBytes, 0, decryptedBytes.Length);
@@ -359,7 +358,6 @@ namespace 加密大宝包.BLL
                     CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor.CreateDecryptor(), CryptoStreamMode.Write);
                     cryptoStream.Write(buffer, 0, buffer.Length);
                     cryptoStream.FlushFinalBlock();
-                    cryptoStream.Close();
                     Byte[] decryptedBytes = memoryStream.ToArray();
                     cryptoStream.Close();
                     memoryStream.Close();

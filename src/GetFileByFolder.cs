@@ -43,9 +43,8 @@ namespace 加密大宝包.BLL
             dirs.Clear();
             dirs.Add(rootPath);
             GetDirs(rootPath);
-            Object[] arr = dirs.ToArray();
             ArrayList files = new ArrayList();
-            foreach (Object obj in arr)
+            foreach (Object obj in dirs)
             {
                 files.AddRange(GetFileName(obj.ToString()));
             }

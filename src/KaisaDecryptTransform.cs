@@ -27,7 +27,7 @@ namespace 加密大宝包.BLL
 
         private Byte DecryptTransform(byte inByte)
         {
-            int i = (int)inByte;
+            int i = inByte;
             i--;
             return (byte)((i != -1) ? i : 255);
         }
@@ -67,7 +67,7 @@ namespace 加密大宝包.BLL
                 orgCopy[i] = this.DecryptTransform(orgCopy[i]);
             }
 
-            int padCount = (int)orgCopy[orgCopy.Length - 1];
+            int padCount = orgCopy[orgCopy.Length - 1];
 
             if (this.IsPadding(orgCopy, padCount))
             {

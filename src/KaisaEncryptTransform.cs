@@ -27,7 +27,7 @@ namespace 加密大宝包.BLL
 
         private byte EncryptTransform(byte inByte)
         {
-            int i = (int)inByte;
+            int i = inByte;
             i++;
             return (byte)((i != 256) ? i : 0);
                        

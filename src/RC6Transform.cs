@@ -31,9 +31,8 @@ namespace 加密大宝包.BLL
         /// <param name="key">输入的密钥</param>
         public RC6Transform(byte[] key)
         {
-            int u = w;
-            S = new uint[u * 8];
-            keyLen = u;
+            S = new uint[w * 8];
+            keyLen = w;
             char[] k = this.key(key);
             setup(k, keyLen);
         }
