@@ -92,15 +92,15 @@ namespace 加密大宝包.BLL
             else
             {
                 int end = inputCount;
-                int paddingStart;
+                int paddingLength;
                 byte[] orgCopy = new byte[inputCount];
                 Array.Copy(inputBuffer, inputOffset, orgCopy, 0, inputCount);
 
                 orgCopy = DecryptBuffer(orgCopy);
 
-                paddingStart = Padding == PaddingMode.None ? 0 : IsPadding(orgCopy);
+                paddingLength = Padding == PaddingMode.None ? 0 : GetPaddingLength(orgCopy);
 
-                end = end - paddingStart;
+                end = end - paddingLength;
 
                 Array.Copy(orgCopy, 0, outputBuffer, outputOffset, end);
                 return end;
@@ -112,7 +112,7 @@ namespace 加密大宝包.BLL
         /// </summary>
         /// <param name="orgCopy">解密数据</param>
         /// <returns>如果被padding则返回Padding部分的长度，否则返回0；加密时的padding短于一个块儿</returns>
-        private int IsPadding(byte[] orgCopy)
+        private int GetPaddingLength(byte[] orgCopy)
         {
             int count = orgCopy[orgCopy.Length - 1];
             if (count < b && count <= orgCopy.Length)

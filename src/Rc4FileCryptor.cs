@@ -25,10 +25,10 @@ namespace 加密大宝包.BLL
 
         public override SymmetricAlgorithm GetDeCryptor()
         {
-            SymmetricAlgorithm enCryptor = RC4.Create();//创建一个RC4对称算法对象  
-            enCryptor.Key = Encoding.UTF8.GetBytes(Md5.MyMD5String(pwd));//创建一个key变量  
-            enCryptor.IV = iv;//创建一个IV变量 
-            return enCryptor;
+            SymmetricAlgorithm deCryptor = RC4.Create();//创建一个RC4对称算法对象  
+            deCryptor.Key = Encoding.UTF8.GetBytes(Md5.MyMD5String(pwd));//创建一个key变量  
+            deCryptor.IV = iv;//创建一个IV变量 
+            return deCryptor;
         }
     }
 }

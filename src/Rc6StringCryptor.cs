@@ -21,13 +21,13 @@ namespace 加密大宝包.BLL
             Byte[] encryptedBytes = Convert.FromBase64String(cryptString);
             deCryptor.Key = Encoding.UTF8.GetBytes(pwd);//创建一个key变量  
             deCryptor.IV = null;//创建一个IV变量,这里可以是null,加密和解密的IV变量必须一致,否则结果将有所不同  
-            MemoryStream enMemoryStream = new MemoryStream();//内存流   
-            CryptoStream deStream = new CryptoStream(enMemoryStream, deCryptor.CreateDecryptor(), CryptoStreamMode.Write); //把内存流对象包装成加密流对象  
+            MemoryStream deMemoryStream = new MemoryStream();//内存流   
+            CryptoStream deStream = new CryptoStream(deMemoryStream, deCryptor.CreateDecryptor(), CryptoStreamMode.Write); //把内存流对象包装成加密流对象  
             deStream.Write(encryptedBytes, 0, encryptedBytes.Length);
             deStream.FlushFinalBlock();
-            Byte[] decryptedBytes = enMemoryStream.ToArray();//把内存流对象写入字节数组中  
+            Byte[] decryptedBytes = deMemoryStream.ToArray();//把内存流对象写入字节数组中  
             deStream.Close();
-            enMemoryStream.Close();
+            deMemoryStream.Close();
             return Encoding.UTF8.GetString(decryptedBytes);
 
         }
