@@ -131,7 +131,7 @@ namespace 加密大宝包.BLL
         /// 返回Rc6Cryptor对象
         /// </summary>
         /// <returns></returns>
-        public static Rc6Cryptor Create()
+        public static new Rc6Cryptor Create()
         {
             return new Rc6Cryptor();
         }
